@@ -46,9 +46,9 @@ namespace Kubeops.Lima.Cli
             // System.CommandLine binds the symbols listed after the lambda to its parameters by
             // position. That list must keep the order cluster name, log level, audit flag to match
             // the lambda's parameters.
-            this.SetHandler(async (clustername, logLevel, auditlog) =>
+            this.SetHandler((clustername, logLevel, auditlog) =>
             {
-                await HandleChangeAuditlog(clustername, logLevel, auditlog);
+                return HandleChangeAuditlog(clustername, logLevel, auditlog);
             }, clusterArgument, logLevelOption, auditlogOption);
         }
 

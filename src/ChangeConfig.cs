@@ -52,9 +52,9 @@ namespace Kubeops.Lima.Cli
 
             // Handler parameters are bound by position to the symbols listed after the lambda:
             // cluster, key, value, then log level.
-            this.SetHandler(async (clusterName, key, value, logLevel) =>
+            this.SetHandler((clusterName, key, value, logLevel) =>
             {
-                await HandleChangeConfig(clusterName, key, value, logLevel);
+                return HandleChangeConfig(clusterName, key, value, logLevel);
             }, clusterArgument, keyOption, valueOption, logLevelOption);
         }
 

@@ -53,9 +53,9 @@ namespace Kubeops.Lima.Cli
             // Symbols are bound by position to the lambda's parameters: cluster, runtime, log
             // level, serial. The order of the list matters, not the order in which the options
             // were added.
-            this.SetHandler(async (clusterName, runtime, logLevel, serial) =>
+            this.SetHandler((clusterName, runtime, logLevel, serial) =>
             {
-                await HandleChangeRuntime(clusterName, runtime, logLevel, serial);
+                return HandleChangeRuntime(clusterName, runtime, logLevel, serial);
             }, clusterArgument, runtimeOption, logLevelOption, serialOption);
         }
 

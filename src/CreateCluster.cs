@@ -36,9 +36,9 @@ namespace Kubeops.Lima.Cli
 
             // The file option binds to the first lambda parameter and the log option to the
             // second, in the listed order.
-            this.SetHandler(async (yamlFileName, logLevel) =>
+            this.SetHandler((yamlFileName, logLevel) =>
             {
-                await HandleCreateCluster(yamlFileName, logLevel);
+                return HandleCreateCluster(yamlFileName, logLevel);
             }, fileOption, logLevelOption);
         }
 

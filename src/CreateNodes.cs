@@ -35,9 +35,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The symbols are bound by position: the file option first, then the log option.
-            this.SetHandler(async (yamlFileName, logLevel) =>
+            this.SetHandler((yamlFileName, logLevel) =>
             {
-                await HandleCreateNodes(yamlFileName, logLevel);
+                return HandleCreateNodes(yamlFileName, logLevel);
             }, fileOption, logLevelOption);
         }
 

@@ -47,9 +47,9 @@ namespace Kubeops.Lima.Cli
 
             // Binding is by position: cluster argument, node option, log option. These must line
             // up with the lambda's parameters.
-            this.SetHandler(async (clusterName, node, logLevel) =>
+            this.SetHandler((clusterName, node, logLevel) =>
             {
-                await HandleDelete(clusterName, node, logLevel);
+                return HandleDelete(clusterName, node, logLevel);
             }, clusterArgument, nodeOption, logLevelOption);
         }
 

@@ -25,9 +25,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The log option is the only symbol, so the handler gets a single parameter.
-            this.SetHandler(async (logLevel) =>
+            this.SetHandler((logLevel) =>
             {
-                await HandleGetMaintenance(logLevel);
+                return HandleGetMaintenance(logLevel);
             }, logLevelOption);
         }
 

@@ -25,9 +25,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The log option is the only bound symbol.
-            this.SetHandler(async (logLevel) =>
+            this.SetHandler((logLevel) =>
             {
-                await HandleGetOverlay(logLevel);
+                return HandleGetOverlay(logLevel);
             }, logLevelOption);
         }
 

@@ -52,9 +52,9 @@ namespace Kubeops.Lima.Cli
 
             // Binding is by position: cluster, cni, file, log. Changing the order of the list
             // silently swaps string values, because all four are strings.
-            this.SetHandler(async (clusterName, cni, parameterFile, logLevel) =>
+            this.SetHandler((clusterName, cni, parameterFile, logLevel) =>
             {
-                await HandleInstallOverlay(clusterName, cni, parameterFile, logLevel);
+                return HandleInstallOverlay(clusterName, cni, parameterFile, logLevel);
             }, clusterArgument, cniOption, fileOption, logLevelOption);
         }
 

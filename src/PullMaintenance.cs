@@ -35,9 +35,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The package array binds first and the log option second.
-            this.SetHandler(async (packageList, logLevel) =>
+            this.SetHandler((packageList, logLevel) =>
             {
-                await HandlePullMaintenance(packageList, logLevel);
+                return HandlePullMaintenance(packageList, logLevel);
             }, packageArgument, logLevelOption);
         }
 

@@ -35,9 +35,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The cluster binds first and the log option second.
-            this.SetHandler(async (clustername, logLevel) =>
+            this.SetHandler((clustername, logLevel) =>
             {
-                await HandleRenewCert(clustername, logLevel);
+                return HandleRenewCert(clustername, logLevel);
             }, clusterArgument, logLevelOption);
         }
 

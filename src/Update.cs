@@ -69,9 +69,9 @@ namespace Kubeops.Lima.Cli
             // The bound order is cluster, template, loadbalancer, registry, log, serial. This
             // differs from the order in which the options were added, and it must match the
             // lambda's parameters.
-            this.SetHandler(async (clusterName, template, loadBalancer, registry, logLevel, parallel) =>
+            this.SetHandler((clusterName, template, loadBalancer, registry, logLevel, parallel) =>
             {
-                await HandleUpdate(clusterName, template, loadBalancer, registry, logLevel, parallel);
+                return HandleUpdate(clusterName, template, loadBalancer, registry, logLevel, parallel);
             }, clusterArgument, templateOption, loadBalancerOption, registryOption, logLevelOption, serialOption);
         }
 

@@ -51,9 +51,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // Binding is by position: cluster, version, log, serial.
-            this.SetHandler(async (clusterName, version, logLevel, serial) =>
+            this.SetHandler((clusterName, version, logLevel, serial) =>
             {
-                await HandleUpgradeApply(clusterName, version, logLevel, serial);
+                return HandleUpgradeApply(clusterName, version, logLevel, serial);
             }, clusterArgument, versionOption, logLevelOption, serialOption);
         }
 

@@ -35,9 +35,9 @@ namespace Kubeops.Lima.Cli
             AddOption(logLevelOption);
 
             // The cluster binds first and the log option second.
-            this.SetHandler(async (clusterName, logLevel) =>
+            this.SetHandler((clusterName, logLevel) =>
             {
-                await HandleUpgradePlan(clusterName, logLevel);
+                return HandleUpgradePlan(clusterName, logLevel);
             }, clusterArgument, logLevelOption);
         }
 

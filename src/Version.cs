@@ -22,9 +22,9 @@ public class Version : Command
         this.AddOption(logOption);
 
         // The value bound from --log is passed straight through as logLevel for each invocation.
-        this.SetHandler( async (logLevel) =>
+        this.SetHandler((logLevel) =>
         {
-            await HandleVersion(logLevel);
+            return HandleVersion(logLevel);
         },
         logOption);
     }
