@@ -359,7 +359,7 @@ namespace Kubeops.Lima.Lib
             Task<string> errors = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            foreach (string line in (output + errors.Result).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in (output + "\n" + errors.Result).Split('\n', StringSplitOptions.RemoveEmptyEntries))
             {
                 Log(LoggingLevel.INFO, line);
             }
