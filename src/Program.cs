@@ -78,8 +78,7 @@ namespace Kubeops.Lima.Cli
                 AssemblyInformationalVersionAttribute? attribute = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
                 // The null-forgiving operator means a build without this attribute throws here,
                 // which also breaks building the root command's description.
-                string infoVersion = attribute!.InformationalVersion;
-                return infoVersion;
+                return attribute!.InformationalVersion;
             }
         }
     }

@@ -28,12 +28,11 @@ public class Version : Command
         },
         logOption);
     }
-    private  Task<int> HandleVersion(string logLevel = "Info")
+    private Task<int> HandleVersion(string logLevel = "Info")
     {
         // Set the log level before querying the version so any logging done by the version call
         // uses the requested level.
         limaLib.SetLogLevel(logLevel);
-         int returnvalue = limaLib.Version();
-        return Task.FromResult(returnvalue);
+        return Task.FromResult(limaLib.Version());
     }
 }
