@@ -1,10 +1,6 @@
 using System.CommandLine;
-using System.CommandLine.Binding;
 
 using Kubeops.Lima.Lib.Interfaces;
-
-using System.CommandLine.Help;
-
 
 namespace Kubeops.Lima.Cli;
 
