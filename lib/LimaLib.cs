@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Net;
 using System.Reflection;
 using System.Text.Json;
 using Kubeops.Lima.Lib.Interfaces;
@@ -137,7 +138,7 @@ namespace Kubeops.Lima.Lib
         {
             ClusterStorage storage = Load(clusterName);
             Require(!boolKeys.Contains(key) || value is "true" or "false", $"{key} takes only true or false, not {value}.");
-            Require(key != "apiEndpointPort" || (int.TryParse(value, out int port) && port is > 0 and < 65536),
+            Require(key != "apiEndpointPort" || (int.TryParse(value, out int port) && port is > IPEndPoint.MinPort and <= IPEndPoint.MaxPort),
                 $"apiEndpointPort takes only a port number, not {value}.");
             Store(storage, key, value);
         });
