@@ -333,7 +333,7 @@ namespace Kubeops.Lima.Lib
         /// </summary>
         private void RunInGroups(string playbook, ClusterStorage storage, int parallel, Dictionary<string, object>? values = null)
         {
-            // An absent --serial binds 0, which counts as one node at a time.
+            // A serial below 1 counts as one node at a time.
             foreach (string[] group in storage.Nodes().Chunk(Math.Max(1, parallel)))
             {
                 RunPlaybook(playbook, group, storage, values);

@@ -55,6 +55,7 @@ namespace Kubeops.Lima.Cli
             {
                 IsRequired = false,
             };
+            serialOption.SetDefaultValue(1);
             serialOption.AddAlias("-s");
             AddOption(serialOption);
 

@@ -39,6 +39,7 @@ namespace Kubeops.Lima.Cli
             {
                 IsRequired = false,
             };
+            serialOption.SetDefaultValue(1);
             serialOption.AddAlias("-s");
             AddOption(serialOption);
 
