@@ -59,6 +59,7 @@ namespace Kubeops.Lima.Tests
         [InlineData("update", "demo", "-b", "-t", "missing.cfg")]
         [InlineData("update", "demo")]
         [InlineData("update", "demo", "-r")]
+        [InlineData("upgrade", "plan", "other")]
         [InlineData("upgrade", "apply", "demo", "-v", "1.24.8")]
         [InlineData("upgrade", "apply", "demo", "-v", "1.23.0")]
         [InlineData("upgrade", "apply", "demo", "-v", "1.26.1")]
